@@ -1,0 +1,17 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Solrania.WebUI.SerTimeCertificateProduce" %>
+<!DOCTYPE html>
+<html>
+<head>
+    <meta charset="utf-8">
+    <title>服务证明</title>
+    <link rel="stylesheet" href="/css/certificate.css">
+</head>
+<body>
+    <form id="form1" runat="server">
+        <div class="certificate">
+            <div id="divLeft" class="cte-left" runat="server"></div>
+            <div id="divRight" class="cte-right" runat="server"></div>
+        </div>
+    </form>
+</body>
+</html>
