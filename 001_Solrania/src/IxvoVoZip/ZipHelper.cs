@@ -10,12 +10,12 @@ namespace IxvoVoZip
     public static class ZipHelper
     {
         /// <summary>
-        /// 把includeFolders下的所有文件压缩到zipPath，文件名为相对sourceDir的路径；不存在的目录跳过
+        /// 把includeFolders下的所有文件压缩到zipPath（已有则覆盖），文件名为相对sourceDir的路径；不存在的目录跳过
         /// </summary>
         public static void ZipFiles(string sourceDir, string zipPath, List<string> includeFolders)
         {
             var root = Path.GetFullPath(sourceDir);
-            using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+            using (var zip = new ZipArchive(File.Create(zipPath), ZipArchiveMode.Create))
             {
                 foreach (var folder in includeFolders)
                 {
