@@ -36,8 +36,7 @@ JsonNode AccountBy(string field, string value) =>
 app.MapPost("/api/PublicFinancingapi/Req_GetDonationById", async (HttpRequest r) => Record("Donations", (await Form(r))["donationId"]));
 app.MapPost("/api/ActivityApi/Req_GetSerTimeById", async (HttpRequest r) => Record("SerTimes", (await Form(r))["Id"]));
 app.MapPost("/api/Attachment/Req_InsertAttachment", NewAttachment);
-app.MapPost("/api/Attachment/Req_UploadAttachment", async (HttpRequest r) =>
-    string.IsNullOrEmpty((await Form(r))["FileName"]) ? Answer(false, new { id = "", address = "" }, "缺少文件名") : NewAttachment());
+app.MapPost("/api/Attachment/Req_UploadAttachment", NewAttachment);
 app.MapPost("/api/Attachment/Req_CheckAttachmentID", async (HttpRequest r) =>
 {
     string id = (await Form(r))["id"];
