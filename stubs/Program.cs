@@ -52,12 +52,9 @@ app.MapPost("/api/Attachment/Req_UploadLogo", (HttpRequest r) =>
 app.MapPost("/api/CommonApi/Req_GetCurrentVersion", () => Answer(true, (string)data["Version"]));
 app.MapGet("/update/update.zip", () =>
 {
-    var zip = Path.GetTempFileName();
-    File.Delete(zip);
+    var zip = new MemoryStream();
     ZipFile.CreateFromDirectory(Path.Combine(AppContext.BaseDirectory, "update"), zip);
-    var bytes = File.ReadAllBytes(zip);
-    File.Delete(zip);
-    return Results.File(bytes, "application/zip", "update.zip");
+    return Results.File(zip.ToArray(), "application/zip", "update.zip");
 });
 app.MapPost("/api/ThirdParty/QQLoginCallBack", async (HttpRequest r) =>
 {
