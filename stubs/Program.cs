@@ -1,6 +1,7 @@
 // A stand-in for the back-end HTTP API at ServerLink, which is not part of this project.
 // It answers only the calls that the two sites make, from data.json beside it; attachments
-// are remembered for the run, and /update/update.zip is zipped on request from update/.
+// are made only for a token of data.json and remembered for the run, and /update/update.zip
+// is zipped on request from update/.
 // The QQ sign-in is a plain stand-in over the accounts of data.json: no real QQ is asked.
 // Start: dotnet ApiStub.dll --urls http://127.0.0.1:5001
 using System.Collections.Concurrent;
@@ -22,8 +23,12 @@ async Task<IFormCollection> Form(HttpRequest request) =>
 IResult Record(string kind, string id) =>
     id != null && data[kind]?[id] is JsonNode record ? Answer(true, record) : Answer(false, null, "记录不存在");
 
-IResult NewAttachment()
+IResult NewAttachment(HttpRequest request)
 {
+    if (AccountBy("Token", request.Headers.Authorization.ToString().Replace("bearer ", "")) == null)
+    {
+        return Answer(false, null, "未登录");
+    }
     var id = Guid.NewGuid().ToString("N");
     var address = "/UpLoadFiles/attachment/" + DateTime.Now.ToString("yyyyMMdd") + "/";
     attachments[id] = address;

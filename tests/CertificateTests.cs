@@ -24,6 +24,7 @@ public class CertificateTests(Sites sites)
         Assert.Contains("王五", page);
         Assert.Contains("服务时长2.50小时", page);
         Assert.Contains("累计奉献服务时长10.00小时", page);
+        Assert.Contains("感谢您参与“河道清洁 &amp; 护绿行动”", sites.Get("SerTimeCertificateProduce.aspx?Id=S2002"));
     }
 
     [Fact]

@@ -44,6 +44,7 @@ public class ExcelTests(Sites sites)
         var json = System.Text.Json.JsonSerializer.Deserialize<Imported>(sites.Post("upload.ashx", form));
         Assert.Equal(new Dictionary<string, string> { ["Name"] = "姓名", ["Phone"] = "手机" }, json.ColumnName);
         Assert.Equal(new[] { "张三,138", "李四,139", "王五," }, json.Data.Select(d => d["Name"] + "," + d["Phone"]));
+        Assert.False(File.Exists(sites.Main + "/import-test.xls"));
     }
 
     record Imported(Dictionary<string, string> ColumnName, List<Dictionary<string, string>> Data);

@@ -47,8 +47,11 @@ public class PageTests(Sites sites)
     [Fact]
     public void PortalFrameTakesTheOrganisationSettings()
     {
-        var page = sites.Http.GetStringAsync("http://127.0.0.1:8002/default.aspx").Result;
+        var response = sites.Http.GetAsync("http://127.0.0.1:8002/default.aspx").Result;
+        var page = response.Content.ReadAsStringAsync().Result;
         Assert.Matches("<title>\\s*阳光志愿服务平台\\s*</title>", page);
         Assert.Contains("value=\"[{&quot;OrganizationParaType&quot;:&quot;LOGO&quot;", page);
+        Assert.DoesNotContain("portal-app-secret", page);
+        Assert.Contains("sys_config_status=1", string.Join(";", response.Headers.GetValues("Set-Cookie")));
     }
 }

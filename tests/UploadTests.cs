@@ -6,9 +6,10 @@ public class UploadTests(Sites sites)
 {
     static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4zwAE/xkgFAAb8gP91pbyKwAAAABJRU5ErkJggg==");
 
-    static MultipartFormDataContent Form(string myhead, byte[] file, string name, string field = "file")
+    static MultipartFormDataContent Form(string myhead, byte[] file, string name, string field = "file", string token = null)
     {
         var form = new MultipartFormDataContent { { new StringContent(myhead), "myhead" } };
+        if (token != null) form.Add(new StringContent(token), "Token");
         if (file != null) form.Add(new ByteArrayContent(file), field, name);
         return form;
     }
@@ -16,7 +17,7 @@ public class UploadTests(Sites sites)
     [Fact]
     public void Base64PictureMakesAnAttachmentThenOverwritesIt()
     {
-        var first = JsonDocument.Parse(sites.Post("upload.ashx", ("myhead", "{\"id\":\"unknown\",\"base64String\":\"" + Convert.ToBase64String(Png) + "\"}"))).RootElement;
+        var first = JsonDocument.Parse(sites.Post("upload.ashx", ("myhead", "{\"token\":\"token-u1001\",\"base64String\":\"" + Convert.ToBase64String(Png) + "\"}"))).RootElement;
         var id = first.GetProperty("id").GetString();
         var address = first.GetProperty("address").GetString();
         Assert.EndsWith("/" + id + ".png", address);
@@ -33,10 +34,15 @@ public class UploadTests(Sites sites)
         Assert.Equal("/images/sunshine/common/seal.gif", sites.Post("upload.ashx", Form("{\"typeId\":\"2\",\"UploadType\":\"seal\",\"token\":\"token-u1001\"}", Png, "seal.png")));
         Assert.Equal(Png, File.ReadAllBytes(sites.Main + "/images/sunshine/common/seal.gif"));
 
-        var attachment = JsonDocument.Parse(sites.Post("upload.ashx", Form("{\"typeId\":\"3\"}", [1, 2, 3], "report.doc"))).RootElement;
+        const string attach = "{\"typeId\":\"3\",\"token\":\"token-u1001\"}";
+        var attachment = JsonDocument.Parse(sites.Post("upload.ashx", Form(attach, [1, 2, 3], "report.doc"))).RootElement;
         Assert.EndsWith(attachment.GetProperty("id").GetString() + ".doc", attachment.GetProperty("address").GetString());
         Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(sites.Main + attachment.GetProperty("address").GetString()));
-        Assert.Equal("Error", sites.Post("upload.ashx", Form("{\"typeId\":\"3\"}", null, null)));
+        var noDot = JsonDocument.Parse(sites.Post("upload.ashx", Form(attach, [4], "README"))).RootElement;
+        Assert.EndsWith("/" + noDot.GetProperty("id").GetString(), noDot.GetProperty("address").GetString());
+        Assert.Equal("Error", sites.Post("upload.ashx", Form(attach, [5], "page.aspx")));
+        Assert.Equal("Error", sites.Post("upload.ashx", Form("{\"typeId\":\"3\"}", [6], "report.doc")));
+        Assert.Equal("Error", sites.Post("upload.ashx", Form(attach, null, null)));
     }
 
     [Fact]
@@ -46,6 +52,8 @@ public class UploadTests(Sites sites)
         var one = JsonDocument.Parse(sites.Post("UploadHadler.ashx", Part(uuid, "a.png", Png, null))).RootElement;
         Assert.Equal($"http://127.0.0.1:8001/UpLoadFiles/formalFile/{uuid}/a.png", one.GetProperty("url").GetString());
         Assert.Equal(Png, File.ReadAllBytes($"{sites.Main}/UpLoadFiles/formalFile/{uuid}/a.png"));
+        Assert.Contains("\"success\":false", sites.Post("UploadHadler.ashx", Part(uuid, "a.aspx", Png, null)));
+        Assert.False(File.Exists($"{sites.Main}/UpLoadFiles/formalFile/{uuid}/a.aspx"));
 
         var whole = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
         var chunked = Guid.NewGuid().ToString();
@@ -88,14 +96,22 @@ public class UploadTests(Sites sites)
     [Fact]
     public void EditorUploadSavesFileAndBase64()
     {
-        var file = JsonDocument.Parse(sites.Post("controller.ashx", Form("", Png, "photo.PNG", "upfile"))).RootElement;
+        var file = JsonDocument.Parse(sites.Post("controller.ashx", Form("", Png, "photo.PNG", "upfile", "token-u1001"))).RootElement;
         Assert.Equal("SUCCESS", file.GetProperty("state").GetString());
         Assert.Equal(Png, File.ReadAllBytes(sites.Main + file.GetProperty("url").GetString()));
 
-        var scrawl = JsonDocument.Parse(sites.Post("controller.ashx?action=uploadscrawl", ("upfile", Convert.ToBase64String(Png)))).RootElement;
+        var scrawl = JsonDocument.Parse(sites.Post("controller.ashx?action=uploadscrawl", ("upfile", Convert.ToBase64String(Png)), ("Token", "token-u1001"))).RootElement;
         Assert.Equal("SUCCESS", scrawl.GetProperty("state").GetString());
         Assert.EndsWith(".png", scrawl.GetProperty("url").GetString());
         Assert.Equal(Png, File.ReadAllBytes(sites.Main + scrawl.GetProperty("url").GetString()));
+    }
+
+    [Fact]
+    public void EditorUploadWithoutSignInIsRefused()
+    {
+        var refused = JsonDocument.Parse(sites.Post("controller.ashx", Form("", Png, "photo.png", "upfile"))).RootElement;
+        Assert.Equal("未知错误", refused.GetProperty("state").GetString());
+        Assert.Equal("未登录", refused.GetProperty("error").GetString());
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -44,9 +45,9 @@ namespace port_frame
                             // hidden field.
                             Page.Title = OrgParm.data.Title;
                             // When param is absent, this stores the text "null", so browser script
-                            // must handle that as well as an array.
-                            sys_config.Value = JsonConvert.SerializeObject(OrgParm.data.param);// 机构配置参数
-                            Request.Cookies.Add(new HttpCookie("sys_config_status", "1"));//设置登陆状态
+                            // must handle that as well as an array. The AppSecret setting stays on the server.
+                            sys_config.Value = JsonConvert.SerializeObject(OrgParm.data.param?.Where(p => !string.Equals(p.OrganizationParaType, "AppSecret", StringComparison.OrdinalIgnoreCase)));// 机构配置参数
+                            Response.Cookies.Add(new HttpCookie("sys_config_status", "1"));//设置登陆状态
                         }
                         else
                         {
@@ -146,7 +147,7 @@ namespace port_frame
 
         }
         /// <summary>
-        /// Title goes to the page title; param is sent to the browser unchanged.
+        /// Title goes to the page title; param is sent to the browser without the AppSecret setting.
         /// </summary>
         public class Data
         {

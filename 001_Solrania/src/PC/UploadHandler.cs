@@ -57,7 +57,7 @@ namespace PC
                 uploadFileBytes = new Byte[file.ContentLength];
                 try
                 {
-                    file.InputStream.Read(uploadFileBytes, 0, file.ContentLength);
+                    file.InputStream.CopyTo(new MemoryStream(uploadFileBytes));
                 }
                 catch (Exception)
                 {
@@ -74,6 +74,12 @@ namespace PC
             string resultStr = HttpClientDoPost(ConfigurationManager.AppSettings["ServerLink"].ToString() + "/api/Attachment/Req_InsertAttachment", dic, token);
 
             Result result = JsonConvert.DeserializeObject<Result>(resultStr);
+            if (!result.Success)
+            {
+                Result.ErrorMessage = result.Return_Msg;
+                WriteResult();
+                return;
+            }
             dynamic data = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(result.Data));
             string id = data.id;
             string address = data.address;

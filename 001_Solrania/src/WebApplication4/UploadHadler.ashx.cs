@@ -199,6 +199,11 @@ namespace WebApplication4
                 extratname = Path.GetExtension(fNameD).ToLower();
                 fileName += Path.GetExtension(fNameD);
             }
+            //不保存站点会执行的文件
+            if (Solrania.WebUI.FunctionComm.IsServerScript(fNameD))
+            {
+                return new Tuple<bool, string>(false, "");
+            }
             if (!Directory.Exists(FormalStorageRoot))
             {
                 Directory.CreateDirectory(FormalStorageRoot);

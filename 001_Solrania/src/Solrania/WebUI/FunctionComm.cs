@@ -1,5 +1,6 @@
 using System.Data;
 using System.IO;
+using System.Linq;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 
@@ -31,6 +32,15 @@ namespace Solrania.WebUI
                 dt.Rows.Add(dataRow);
             }
             return dt;
+        }
+
+        /// <summary>
+        /// 文件名的扩展名是否会被站点当作程序或配置执行（上传文件不可保存为此类文件）
+        /// </summary>
+        public static bool IsServerScript(string fileName)
+        {
+            var extension = Path.GetExtension(fileName.TrimEnd('.', ' ')).ToLowerInvariant();
+            return new[] { ".asp", ".aspx", ".ashx", ".asmx", ".asax", ".ascx", ".axd", ".svc", ".soap", ".rem", ".cshtml", ".vbhtml", ".config" }.Contains(extension);
         }
     }
 }

@@ -122,7 +122,7 @@ namespace Solrania.WebUI
                     }
                     else
                     {
-                        ModifyWebconfig("Version", remoteVersion.Data.ToString());
+                        ModifyWebconfig("Version", Path.GetFileNameWithoutExtension(targetFile).Split('_').Last());
                         context.Response.Write("success");
                     }
 
@@ -175,9 +175,9 @@ namespace Solrania.WebUI
         {
             try
             {
-                //开始备份
+                //开始备份，文件名记下当前版本号，回滚时写回
                 var sourceDir = rootAddress;
-                var desp = backAddress + "/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip";
+                var desp = backAddress + "/" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + ConfigurationManager.AppSettings["Version"] + ".zip";
                 var includeFolders = new List<string> { rootAddress + "program", rootAddress + "js", rootAddress + "css", rootAddress + "template" };
                 ZipHelper.ZipFiles(sourceDir, desp, includeFolders);
 
@@ -187,8 +187,10 @@ namespace Solrania.WebUI
                 {
                     Directory.CreateDirectory(temp);
                 }
-                WebClient webClient = new WebClient();
-                webClient.DownloadFile(serverAddress + "/update/update.zip", temp + "/update.zip");
+                using (WebClient webClient = new WebClient())
+                {
+                    webClient.DownloadFile(serverAddress + "/update/update.zip", temp + "/update.zip");
+                }
                 if (!System.IO.File.Exists(temp + "/update.zip"))
                 {
                     context.Response.Write("文件下载失败");

@@ -38,27 +38,27 @@ namespace Solrania.WebUI
                     divLeft.InnerHtml = @"
                     <a href='' class='m-login'>
                         <h1>
-                            <img src='/images/" + item.SubDomain.Split('.')[0] + @"/common/logo.png' alt='' style='width: auto; height: 50px'></h1>
+                            <img src='/images/" + HttpUtility.HtmlEncode(item.SubDomain.Split('.')[0]) + @"/common/logo.png' alt='' style='width: auto; height: 50px'></h1>
                     </a>
                     <p>
-                        " + item.OrganizationDetail + @"
+                        " + HttpUtility.HtmlEncode(item.OrganizationDetail) + @"
                     </p>
 ";
                     //右浮动
                     divRight.InnerHtml = @"
                     <p class='cte-name'>服务证明</p>
-                    <div class='bianhao'>编号：" + item.Id + @"</div>
+                    <div class='bianhao'>编号：" + HttpUtility.HtmlEncode(item.Id) + @"</div>
                     <div class='cte-info'>
-                        <p class='name'>" + item.UserName + @"：</p>
+                        <p class='name'>" + HttpUtility.HtmlEncode(item.UserName) + @"：</p>
                         <p class='cte-text'>
-                            感谢您参与“" + item.Title + "”活动并奉献服务时长" + (Convert.ToDecimal(item.SerTimeAcount) / 60).ToString("0.00") + "小时，截止" + (Convert.ToDateTime(item.AddTime).ToString("yyyy年MM月dd日")) + "您在“" + item.OrganizationName + "”（" + (string.IsNullOrEmpty(item.Domain) ? item.SubDomain : item.Domain) + "）累计奉献服务时长" + (Convert.ToDecimal(item.Total) / 60).ToString("0.00") + @"小时。
+                            感谢您参与“" + HttpUtility.HtmlEncode(item.Title) + "”活动并奉献服务时长" + (Convert.ToDecimal(item.SerTimeAcount) / 60).ToString("0.00") + "小时，截止" + (Convert.ToDateTime(item.AddTime).ToString("yyyy年MM月dd日")) + "您在“" + HttpUtility.HtmlEncode(item.OrganizationName) + "”（" + HttpUtility.HtmlEncode(string.IsNullOrEmpty(item.Domain) ? item.SubDomain : item.Domain) + "）累计奉献服务时长" + (Convert.ToDecimal(item.Total) / 60).ToString("0.00") + @"小时。
                         </p>
                         <p style='margin-left: 30px;margin-top:30px'>特发此证，以资鼓励！</p>
                         <div class='receiver'>
-                            <p>" + item.OrganizationName + "</p>\r\n                            <p>" + Convert.ToDateTime(item.AddTime).ToString("yyyy年MM月dd日") + @"</p>
+                            <p>" + HttpUtility.HtmlEncode(item.OrganizationName) + "</p>\r\n                            <p>" + Convert.ToDateTime(item.AddTime).ToString("yyyy年MM月dd日") + @"</p>
                         </div>
                         <div class='seal'>
-                            <img src='/images/" + item.SubDomain.Split('.')[0] + @"/common/seal.gif' alt=''>
+                            <img src='/images/" + HttpUtility.HtmlEncode(item.SubDomain.Split('.')[0]) + @"/common/seal.gif' alt=''>
                         </div>
                     </div>
 ";

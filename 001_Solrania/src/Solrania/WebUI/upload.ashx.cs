@@ -28,7 +28,7 @@ namespace Solrania.WebUI
             var uploadImgJson = JsonConvert.DeserializeObject<UploadImgJson>(context.Request.Form["myhead"]);
             var id = uploadImgJson.id;
             var address = "";
-            var ad = false;
+            var ad = string.IsNullOrEmpty(uploadImgJson.id); // 无ID 新增附件
             var getData = "";
             if (string.IsNullOrWhiteSpace(uploadImgJson.token))
             {
@@ -74,6 +74,12 @@ namespace Solrania.WebUI
                     var _serverLink = ConfigurationManager.AppSettings["ServerLink"].ToString();
                     getData = HttpClientDoPost(_serverLink + "/api/Attachment/Req_InsertAttachment", dic, uploadImgJson.token);
                     Result res = JsonConvert.DeserializeObject<Result>(getData);
+                    if (!res.Success)
+                    {
+                        ms.Close();
+                        context.Response.Write("Error");
+                        return;
+                    }
                     dynamic attachobj = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(res.Data));
                     id = attachobj.id;
                     address = attachobj.address;
@@ -105,14 +111,14 @@ namespace Solrania.WebUI
                 }
                 var fileName = System.Guid.NewGuid().ToString(); // 文件名
                 var filePath = context.Server.MapPath("/"); // 路径
-                if (!IsPlainFileName(id + ".xls"))
+                if (!IsPlainFileName(fileName + ".xls"))
                 {
                     context.Response.Write("Error");
                     return;
                 }
-                context.Request.Files[0].SaveAs(filePath + id + ".xls");
+                context.Request.Files[0].SaveAs(filePath + fileName + ".xls");
 
-                FileStream fs = new FileStream(filePath + id + ".xls", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
+                FileStream fs = new FileStream(filePath + fileName + ".xls", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
                 DataTable dt = FunctionComm.RenderFromExcel(fs);
                 var ColumnKeyValue = new Dictionary<string, string>();
                 for (int i = 0; i < dt.Columns.Count; i++)
@@ -127,7 +133,7 @@ namespace Solrania.WebUI
                 sb.AppendLine("{");
                 sb.AppendLine("\"ColumnName\":");
                 sb.AppendLine("{");
-                sb.AppendLine(string.Join(",", ColumnKeyValue.Select(p => "\"" + p.Key + "\":\"" + p.Value + "\"")));
+                sb.AppendLine(string.Join(",", ColumnKeyValue.Select(p => JsonConvert.SerializeObject(p.Key) + ":" + JsonConvert.SerializeObject(p.Value))));
                 sb.AppendLine("},");
                 sb.AppendLine("\"Data\":");
                 sb.AppendLine(Dtb2Json(dt));
@@ -152,6 +158,7 @@ namespace Solrania.WebUI
                 if (string.IsNullOrEmpty(address))
                 {
                     context.Response.Write("Error");
+                    return;
                 }
 
                 string strpath = Convert.ToString(context.Server.MapPath(address));
@@ -196,6 +203,11 @@ namespace Solrania.WebUI
                 dic.Add("FileSize", context.Request.Files[0].ContentLength.ToString());
                 getData = HttpClientDoPost(_url, dic, uploadImgJson.token);
                 Result result = JsonConvert.DeserializeObject<Result>(getData);
+                if (!result.Success)
+                {
+                    context.Response.Write("Error");
+                    return;
+                }
                 dynamic data = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(result.Data));
                 id = data.id;
                 address = data.address;
@@ -203,6 +215,7 @@ namespace Solrania.WebUI
                 if (id == "")
                 {
                     context.Response.Write("Error");
+                    return;
                 }
 
                 string strpath = Convert.ToString(context.Server.MapPath(address));
@@ -210,15 +223,16 @@ namespace Solrania.WebUI
                 {
                     Directory.CreateDirectory(strpath);
                 }
-                if (!IsPlainFileName(id + context.Request.Files[0].FileName.Substring(context.Request.Files[0].FileName.IndexOf("."))))
+                string extension = context.Request.Files[0].FileName.IndexOf(".") < 0 ? "" : context.Request.Files[0].FileName.Substring(context.Request.Files[0].FileName.IndexOf("."));
+                if (!IsPlainFileName(id + extension) || FunctionComm.IsServerScript(id + extension))
                 {
                     context.Response.Write("Error");
                     return;
                 }
-                string filename = strpath + id + context.Request.Files[0].FileName.Substring(context.Request.Files[0].FileName.IndexOf("."));
+                string filename = strpath + id + extension;
                 context.Request.Files[0].SaveAs(filename);
 
-                context.Response.Write(JsonConvert.SerializeObject(new JsonModel<string, string>(id, address + id + context.Request.Files[0].FileName.Substring(context.Request.Files[0].FileName.IndexOf(".")))));
+                context.Response.Write(JsonConvert.SerializeObject(new JsonModel<string, string>(id, address + id + extension)));
             }
         }
 
