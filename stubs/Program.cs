@@ -25,7 +25,7 @@ IResult Record(string kind, string id) =>
 
 IResult NewAttachment(HttpRequest request)
 {
-    if (AccountBy("Token", request.Headers.Authorization.ToString().Replace("bearer ", "")) == null)
+    if (SignedIn(request) == null)
     {
         return Answer(false, null, "未登录");
     }
@@ -38,6 +38,8 @@ IResult NewAttachment(HttpRequest request)
 JsonNode AccountBy(string field, string value) =>
     data["Accounts"].AsArray().FirstOrDefault(a => !string.IsNullOrEmpty(value) && (string)a[field] == value);
 
+JsonNode SignedIn(HttpRequest request) => AccountBy("Token", request.Headers.Authorization.ToString().Replace("bearer ", ""));
+
 app.MapPost("/api/PublicFinancingapi/Req_GetDonationById", async (HttpRequest r) => Record("Donations", (await Form(r))["donationId"]));
 app.MapPost("/api/ActivityApi/Req_GetSerTimeById", async (HttpRequest r) => Record("SerTimes", (await Form(r))["Id"]));
 app.MapPost("/api/Attachment/Req_InsertAttachment", NewAttachment);
@@ -49,7 +51,7 @@ app.MapPost("/api/Attachment/Req_CheckAttachmentID", async (HttpRequest r) =>
 });
 app.MapPost("/api/Attachment/Req_UploadLogo", (HttpRequest r) =>
 {
-    var account = AccountBy("Token", r.Headers.Authorization.ToString().Replace("bearer ", ""));
+    var account = SignedIn(r);
     return account == null || string.IsNullOrEmpty((string)account["SubDomain"])
         ? Answer(false, new { address = "" }, "未登录")
         : Answer(true, new { address = "/images/" + ((string)account["SubDomain"]).Split('.')[0] + "/common/" });
