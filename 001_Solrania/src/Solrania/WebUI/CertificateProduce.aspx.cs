@@ -93,8 +93,8 @@ namespace Solrania.WebUI
                 client.BaseAddress = new Uri(url);
                 FormUrlEncodedContent content = new FormUrlEncodedContent(dic);
                 // Blocks on .Result to keep Page_Load synchronous.
-                var response2 = client.PostAsync(url, content).Result;
-                string resultContent = response2.Content.ReadAsStringAsync().Result;
+                var response = client.PostAsync(url, content).Result;
+                string resultContent = response.Content.ReadAsStringAsync().Result;
                 return resultContent;
             }
         }

@@ -46,8 +46,8 @@ namespace Solrania.WebUI
                     var address = context.Server.MapPath("~/temp/"+ fileName + ".xls");
                     using (FileStream fs = new FileStream(address, FileMode.OpenOrCreate))
                     {
-                        byte[] data2 = ms.ToArray();
-                        fs.Write(data2, 0, data2.Length);
+                        byte[] bytes = ms.ToArray();
+                        fs.Write(bytes, 0, bytes.Length);
                     }
                     ms.Close();
                     context.Response.Write(JsonConvert.SerializeObject(new SuccessJson<bool, string>(true, "/temp/"+ fileName + ".xls")));

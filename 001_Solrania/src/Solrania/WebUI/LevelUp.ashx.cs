@@ -177,9 +177,9 @@ namespace Solrania.WebUI
             {
                 //开始备份，文件名记下当前版本号，回滚时写回
                 var sourceDir = rootAddress;
-                var desp = backAddress + "/" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + ConfigurationManager.AppSettings["Version"] + ".zip";
+                var backupFile = backAddress + "/" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + ConfigurationManager.AppSettings["Version"] + ".zip";
                 var includeFolders = new List<string> { rootAddress + "program", rootAddress + "js", rootAddress + "css", rootAddress + "template" };
-                ZipHelper.ZipFiles(sourceDir, desp, includeFolders);
+                ZipHelper.ZipFiles(sourceDir, backupFile, includeFolders);
 
                 //开始升级
                 var temp = rootAddress + "NewVersion/";

@@ -59,12 +59,12 @@ namespace Solrania.WebUI
                         if (account.NeedBind)
                         {
                             //需要用户注册绑定QQ
-                            var reqRroc = Request.Url.Host.ToLower();
-                            if (reqRroc.IndexOf("http:") == -1)
+                            var siteUrl = Request.Url.Host.ToLower();
+                            if (siteUrl.IndexOf("http:") == -1)
                             {
-                                reqRroc = "http://" + reqRroc;
+                                siteUrl = "http://" + siteUrl;
                             }
-                            Response.Redirect(reqRroc+ "/?action=qqlogin&userId=" + account.UserId + "&qqopenId=" + account.OpenId + "&otype="+(int)EnumOpenType.QQ);
+                            Response.Redirect(siteUrl+ "/?action=qqlogin&userId=" + account.UserId + "&qqopenId=" + account.OpenId + "&otype="+(int)EnumOpenType.QQ);
                         }
                         else {
                             Response.Cookies.Add(new HttpCookie("Token", account.Token));

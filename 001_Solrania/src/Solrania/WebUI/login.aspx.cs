@@ -63,14 +63,14 @@ namespace Solrania.WebUI
             var data = HttpClientDoPost(_serverLink + "/api/OrganizationApi/Req_GetOrgParamByDomain", dic, "");
 
             var jsonSer = new JavaScriptSerializer();
-            var _default = JsonConvert.DeserializeObject<_default.SiteParam>(data);
-            if (_default.Return_Code == 1)
+            var siteParam = JsonConvert.DeserializeObject<_default.SiteParam>(data);
+            if (siteParam.Return_Code == 1)
             {
-                foreach (var data2 in _default.data)
+                foreach (var param in siteParam.data)
                 {
-                    if (data2.OrganizationParaKey.ToLower() == "organizationid")
+                    if (param.OrganizationParaKey.ToLower() == "organizationid")
                     {
-                        orgId.Value = data2.OrganizationParaValue;
+                        orgId.Value = param.OrganizationParaValue;
                     }
                 }
             }

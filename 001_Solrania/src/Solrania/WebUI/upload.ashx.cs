@@ -23,7 +23,7 @@ namespace Solrania.WebUI
         {
             context.Response.ContentType = "text/plain";
 
-            var contentType = context.Request.Headers.GetValues("Authorization");
+            var authorization = context.Request.Headers.GetValues("Authorization");
 
             var uploadImgJson = JsonConvert.DeserializeObject<UploadImgJson>(context.Request.Form["myhead"]);
             var id = uploadImgJson.id;
@@ -32,9 +32,9 @@ namespace Solrania.WebUI
             var getData = "";
             if (string.IsNullOrWhiteSpace(uploadImgJson.token))
             {
-                if (contentType != null && contentType.Any())
+                if (authorization != null && authorization.Any())
                 {
-                    uploadImgJson.token = contentType.FirstOrDefault().Replace("bearer ", "");
+                    uploadImgJson.token = authorization.FirstOrDefault().Replace("bearer ", "");
                 }
             }
 
