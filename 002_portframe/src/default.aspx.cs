@@ -32,7 +32,6 @@ namespace port_frame
                         // With an empty authorization the request still carries an Authorization
                         // header, with the value "bearer " and nothing after it.
                         string HttpResult = HttpClientDoPost(System.Configuration.ConfigurationManager.AppSettings["ServerLink"] + "/api/OrganizationApi/Req_GetOrgParamByDomain", sendDic, "");
-                        JavaScriptSerializer JsonResult = new JavaScriptSerializer();
                         // An empty or "null" body gives a null result, so the next line throws
                         // NullReferenceException; a body that is not JSON throws a Json.NET reader
                         // exception. Both end in the catch below.

@@ -55,7 +55,7 @@ namespace PC
         /// <returns>得到的值列表</returns>
         public static string[] GetStringList(string key)
         {
-            return (from x in (IEnumerable<JToken>)Items[key] select x.Value<string>()).ToArray();
+            return (from x in Items[key] select x.Value<string>()).ToArray();
         }
 
         /// <summary>

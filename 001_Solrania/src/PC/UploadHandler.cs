@@ -38,7 +38,6 @@ namespace PC
             }
             else
             {
-                UploadImgJson json = new UploadImgJson();
                 var file = Request.Files[UploadConfig.UploadFieldName];
                 uploadFileName = file.FileName;
 

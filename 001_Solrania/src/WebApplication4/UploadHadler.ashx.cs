@@ -192,11 +192,9 @@ namespace WebApplication4
             string fNameD = Path.GetFileName(context.Request["qqfilename"]);
             string guid = context.Request["qquuid"];
             string fileName = Guid.Parse(guid).ToString("N");
-            string extratname = null;
             bool suFile = true;
             if (Path.HasExtension(fNameD))
             {
-                extratname = Path.GetExtension(fNameD).ToLower();
                 fileName += Path.GetExtension(fNameD);
             }
             //不保存站点会执行的文件
@@ -217,7 +215,6 @@ namespace WebApplication4
             if (string.IsNullOrWhiteSpace(totalParts) || int.Parse(totalParts) <= 0)
             {
                 HttpPostedFile file = context.Request.Files[0];
-                string gFileName = Guid.Parse(guid).ToString("N");
                 if (!Directory.Exists(FormalStorageRoot + guid + "/"))
                 {
                     Directory.CreateDirectory(FormalStorageRoot + guid + "/");

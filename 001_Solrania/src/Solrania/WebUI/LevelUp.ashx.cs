@@ -176,10 +176,9 @@ namespace Solrania.WebUI
             try
             {
                 //开始备份，文件名记下当前版本号，回滚时写回
-                var sourceDir = rootAddress;
                 var backupFile = backAddress + "/" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + ConfigurationManager.AppSettings["Version"] + ".zip";
                 var includeFolders = new List<string> { rootAddress + "program", rootAddress + "js", rootAddress + "css", rootAddress + "template" };
-                ZipHelper.ZipFiles(sourceDir, backupFile, includeFolders);
+                ZipHelper.ZipFiles(rootAddress, backupFile, includeFolders);
 
                 //开始升级
                 var temp = rootAddress + "NewVersion/";

@@ -21,8 +21,6 @@ namespace Solrania.WebUI
         {
             try
             {
-                Encoding encoding = Encoding.GetEncoding("utf-8");
-
                 if (!IsPostBack)
                 {
                     string url = "";//导出图片的路径

@@ -62,7 +62,6 @@ namespace Solrania.WebUI
             dic.Add("domain", Request.Url.Host);
             var data = HttpClientDoPost(_serverLink + "/api/OrganizationApi/Req_GetOrgParamByDomain", dic, "");
 
-            var jsonSer = new JavaScriptSerializer();
             var siteParam = JsonConvert.DeserializeObject<_default.SiteParam>(data);
             if (siteParam.Return_Code == 1)
             {

@@ -91,7 +91,7 @@ namespace Solrania.WebUI
                     context.Response.Write("Error");
                     return;
                 }
-                string strpath = Convert.ToString(context.Server.MapPath(address));
+                string strpath = context.Server.MapPath(address);
                 if (!Directory.Exists(strpath))
                 {
                     Directory.CreateDirectory(strpath);
@@ -161,7 +161,7 @@ namespace Solrania.WebUI
                     return;
                 }
 
-                string strpath = Convert.ToString(context.Server.MapPath(address));
+                string strpath = context.Server.MapPath(address);
                 if (!Directory.Exists(strpath))
                 {
                     Directory.CreateDirectory(strpath);
@@ -218,7 +218,7 @@ namespace Solrania.WebUI
                     return;
                 }
 
-                string strpath = Convert.ToString(context.Server.MapPath(address));
+                string strpath = context.Server.MapPath(address);
                 if (!Directory.Exists(strpath))
                 {
                     Directory.CreateDirectory(strpath);
