@@ -25,8 +25,8 @@ namespace Solrania.WebUI
                 dic.Add("donationId", id);
                 string res = HttpClientDoPost(ConfigurationManager.AppSettings["ServerLink"].ToString() + "/api/PublicFinancingapi/Req_GetDonationById", dic);
 
-                // Result.Data is typed loosely. Line 32 therefore round-trips it through JSON to
-                // get the view model.
+                // Result.Data is typed loosely. The success branch therefore round-trips it through
+                // JSON to get the view model.
                 Result result = JsonConvert.DeserializeObject<Result>(res);
 
                 if (result.Success)
