@@ -111,11 +111,6 @@ namespace Solrania.WebUI
                 }
                 var fileName = System.Guid.NewGuid().ToString(); // 文件名
                 var filePath = context.Server.MapPath("/"); // 路径
-                if (!IsPlainFileName(fileName + ".xls"))
-                {
-                    context.Response.Write("Error");
-                    return;
-                }
                 context.Request.Files[0].SaveAs(filePath + fileName + ".xls");
 
                 FileStream fs = new FileStream(filePath + fileName + ".xls", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
